@@ -40,9 +40,9 @@ public static class Host
     /// An armor item with its properties given as name, value pairs, initialised as the game does;
     /// a placeholder model is registered for each form of its "SDCS.Prefab".
     /// </summary>
-    public static T Item<T>(string _name, EquipmentSlots _slot, params string[] _properties) where T : ItemClassArmor, new()
+    public static ItemClassArmor Item(string _name, EquipmentSlots _slot, params string[] _properties)
     {
-        T item = new T { Name = _name, EquipSlot = _slot };
+        ItemClassArmor item = new ItemClassArmor { Name = _name, EquipSlot = _slot };
         for (int i = 0; i < _properties.Length; i += 2)
         {
             item.Properties.Values[_properties[i]] = _properties[i + 1];

@@ -6,9 +6,9 @@ using System.Linq;
 using UnityEngine;
 
 Host.Load();
-ItemClassArmor outfit = Host.Item<ItemClassArmor>("armorLeatherOutfit", EquipmentSlots.Chest, "SDCS.Prefab", Host.Bundle + "Leather{sex}");
-ItemClassArmor helmet = Host.Item<ItemClassArmor>("armorLeatherHelmet", EquipmentSlots.Head);
-ItemClassArmor gloves = Host.Item<ItemClassArmor>("armorLeatherGloves", EquipmentSlots.Hands, "SDCS.Prefab", Host.Bundle + "Gloves{sex}", "SDCS.Excludes", "hands");
+ItemClassArmor outfit = Host.Item("armorLeatherOutfit", EquipmentSlots.Chest, "SDCS.Prefab", Host.Bundle + "Leather{sex}");
+ItemClassArmor helmet = Host.Item("armorLeatherHelmet", EquipmentSlots.Head);
+ItemClassArmor gloves = Host.Item("armorLeatherGloves", EquipmentSlots.Hands, "SDCS.Prefab", Host.Bundle + "Gloves{sex}", "SDCS.Excludes", "hands");
 
 EntityPlayerLocal player = Host.Player();
 foreach (ItemClassArmor worn in new[] { helmet, outfit, gloves })

@@ -19,7 +19,7 @@ public class JobTests
     [Fact]
     public void ItemInitRecordsBothFormsOfAStarPrefab()
     {
-        Host.Item<ItemClassArmor>("armorStarShirt", EquipmentSlots.Chest, "SDCS.Prefab", "Gear/star*");
+        Host.Item("armorStarShirt", EquipmentSlots.Chest, "SDCS.Prefab", "Gear/star*");
         Assert.Contains("Gear/starmale", ModUtils.armorPrefabsMaleList);
         Assert.Contains("Gear/starfemale", ModUtils.armorPrefabsFemaleList);
     }
@@ -92,7 +92,7 @@ public class JobTests
     [Fact]
     public void WearSwapsTheAimedPieceWithTheWornOne()
     {
-        ItemClassArmor coat = Host.Item<ItemClassArmor>("armorTestCoat", EquipmentSlots.Chest, "SDCS.Prefab", Host.Bundle + "Coat{sex}");
+        ItemClassArmor coat = Host.Item("armorTestCoat", EquipmentSlots.Chest, "SDCS.Prefab", Host.Bundle + "Coat{sex}");
         Rack rack = new Rack();
         rack.Store(Game.Outfit);
         rack.Wear(coat);
@@ -130,7 +130,7 @@ public class JobTests
     [Fact]
     public void PlaceHoldingSwapsTheHeldPieceWithTheRacksPiece()
     {
-        ItemClassArmor sandals = Host.Item<ItemClassArmor>("armorTestSandals", EquipmentSlots.Feet, "SDCS.Prefab", Host.Bundle + "Sandals{sex}");
+        ItemClassArmor sandals = Host.Item("armorTestSandals", EquipmentSlots.Feet, "SDCS.Prefab", Host.Bundle + "Sandals{sex}");
         Rack rack = new Rack();
         rack.Store(Game.Boots);
         rack.Player.inventory.holdingItemIdx = 2;

@@ -25,11 +25,11 @@ public static class Game
         Console.SetOut(stdout);
         LoadLog = log.ToString();
         Owner = PlatformManager.InternalLocalUserIdentifier;
-        Outfit = Host.Item<ItemClassArmor>("armorTestOutfit", EquipmentSlots.Chest, "SDCS.Prefab", Host.Bundle + "Outfit{sex}");
-        Helmet = Host.Item<ItemClassArmor>("armorTestHelmet", EquipmentSlots.Head);
-        Gloves = Host.Item<ItemClassArmor>("armorTestGloves", EquipmentSlots.Hands, "SDCS.Prefab", Host.Bundle + "Gloves{sex}", "SDCS.Excludes", "hands");
-        Boots = Host.Item<ItemClassArmor>("armorTestBoots", EquipmentSlots.Feet, "SDCS.Prefab", Host.Bundle + "Boots{sex}");
-        Watch = Host.Item<ItemClassArmor>("armorTestWatch", EquipmentSlots.Wrist);
+        Outfit = Host.Item("armorTestOutfit", EquipmentSlots.Chest, "SDCS.Prefab", Host.Bundle + "Outfit{sex}");
+        Helmet = Host.Item("armorTestHelmet", EquipmentSlots.Head);
+        Gloves = Host.Item("armorTestGloves", EquipmentSlots.Hands, "SDCS.Prefab", Host.Bundle + "Gloves{sex}", "SDCS.Excludes", "hands");
+        Boots = Host.Item("armorTestBoots", EquipmentSlots.Feet, "SDCS.Prefab", Host.Bundle + "Boots{sex}");
+        Watch = Host.Item("armorTestWatch", EquipmentSlots.Wrist);
     }
 }
 

@@ -76,7 +76,7 @@ public class RuleTests
         ItemClass dye = new ItemClass { Name = "modTestBootsLook" };
         dye.Properties.Values["BaseSDCS"] = "armorTestBoots";
         dye.Init();
-        ItemClassArmor slippers = Host.Item<ItemClassArmor>("armorTestSlippers", EquipmentSlots.Feet, "SDCS.Prefab", Host.Bundle + "Slippers{sex}");
+        ItemClassArmor slippers = Host.Item("armorTestSlippers", EquipmentSlots.Feet, "SDCS.Prefab", Host.Bundle + "Slippers{sex}");
         Rack rack = new Rack();
         ItemStack stack = Rack.Stack(slippers);
         stack.itemValue.CosmeticMods = new[] { new ItemValue(dye) };
@@ -88,8 +88,8 @@ public class RuleTests
     [Fact]
     public void PrefabListsTakeMaleAndFemaleFormsApart()
     {
-        Host.Item<ItemClassArmor>("armorMaleVest", EquipmentSlots.Chest, "SDCS.Prefab", "Gear/vestMale");
-        Host.Item<ItemClassArmor>("armorFemaleVest", EquipmentSlots.Chest, "SDCS.Prefab", "Gear/vestFemale");
+        Host.Item("armorMaleVest", EquipmentSlots.Chest, "SDCS.Prefab", "Gear/vestMale");
+        Host.Item("armorFemaleVest", EquipmentSlots.Chest, "SDCS.Prefab", "Gear/vestFemale");
         Assert.Contains("Gear/vestMale", ModUtils.armorPrefabsMaleList);
         Assert.DoesNotContain("Gear/vestMale", ModUtils.armorPrefabsFemaleList);
         Assert.Contains("Gear/vestFemale", ModUtils.armorPrefabsFemaleList);
