@@ -188,7 +188,11 @@ public class BlockArmorRack : BlockSecureLoot
                         // used only when the slot is empty.
                         if (equipment.Equipment.GetSlotItem((int)equipmentSlot) != null)
                         {
-                            tileEntitySecureLootContainer.AddItem(new ItemStack(equipment.Equipment.GetSlotItem((int)equipmentSlot), 1));
+                            // A full container takes nothing, and the worn piece stays on.
+                            if (!tileEntitySecureLootContainer.AddItem(new ItemStack(equipment.Equipment.GetSlotItem((int)equipmentSlot), 1)))
+                            {
+                                return true;
+                            }
                             equipment.Equipment.SetSlotItem((int)equipmentSlot, null);
                             // Reapplying equipment refreshes the player's worn gear after the slot
                             // is cleared.
@@ -241,10 +245,9 @@ public class BlockArmorRack : BlockSecureLoot
                                 itemClassArmor2 = null;
                             }
                             // Wrist items are left on the player and never moved to the rack by a
-                            // swap.
-                            if (itemClassArmor2 != null && itemClassArmor2.EquipSlot != EquipmentSlots.Wrist)
+                            // swap, nor is a piece that a full container cannot take.
+                            if (itemClassArmor2 != null && itemClassArmor2.EquipSlot != EquipmentSlots.Wrist && tileEntitySecureLootContainer.AddItem(new ItemStack(itemValue, 1)))
                             {
-                                tileEntitySecureLootContainer.AddItem(new ItemStack(itemValue, 1));
                                 equipment.Equipment.SetSlotItem((int)itemClassArmor2.EquipSlot, null, true);
                             }
                         }
@@ -298,7 +301,11 @@ public class BlockArmorRack : BlockSecureLoot
                                     tileEntitySecureLootContainer.RemoveItem(itemStack8.itemValue);
                                     _player.PlayerUI.xui.PlayerInventory.AddItemToPreferredToolbeltSlot(itemStack8, _player.inventory.holdingItemIdx);
                                 }
-                                tileEntitySecureLootContainer.AddItem(itemStack7);
+                                // A full container gives the held piece back to the hand.
+                                if (!tileEntitySecureLootContainer.AddItem(itemStack7))
+                                {
+                                    _player.PlayerUI.xui.PlayerInventory.AddItemToPreferredToolbeltSlot(itemStack7, _player.inventory.holdingItemIdx);
+                                }
                                 _player.PlayOneShot("wear_armorclothes_place");
                             }
                             else

@@ -60,9 +60,9 @@ public static class ModUtils
                     {
                         materials = renderer.materials;                       
                     }
-                    // Player skin materials are swapped for the rack's material, tinted when the
-                    // block defines TintColor.
-                    materials[i] = SkinMaterial;
+                    // Player skin materials are swapped for a copy of the rack's material, tinted
+                    // when the block defines TintColor, so one rack's tint stays on that rack.
+                    materials[i] = new Material(SkinMaterial);
 
                     if (parent.blockValue.Block.Properties.Contains("TintColor"))
                     {

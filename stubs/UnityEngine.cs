@@ -261,6 +261,13 @@ namespace UnityEngine
             this.name = _name;
         }
 
+        public Material(Material _source)
+        {
+            this.name = _source.name;
+            this.colors = new Dictionary<string, Color>(_source.colors);
+            this.vectors = new Dictionary<string, Vector4>(_source.vectors);
+        }
+
         public void SetColor(string _property, Color _color)
         {
             this.colors[_property] = _color;
@@ -268,7 +275,8 @@ namespace UnityEngine
 
         public Color GetColor(string _property)
         {
-            return this.colors[_property];
+            Color color;
+            return this.colors.TryGetValue(_property, out color) ? color : default(Color);
         }
 
         public void SetVector(string _property, Vector4 _vector)

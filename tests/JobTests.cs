@@ -46,7 +46,7 @@ public class JobTests
         Assert.Equal("outfitmale/head, outfitmale/body", Host.Shows(rack.Transform));
         Assert.Equal(new[] { "ChestCollider", "HeadCollider" }, rack.Manager.ItemDictionary.Keys.OrderBy(k => k));
         Transform model = Assert.Single(rack.Transform.Find("ArmorPrefabs").children);
-        Assert.Same(ModUtils.SkinMaterial, model.Find("body").GetComponent<Renderer>().material);
+        Assert.Equal(ModUtils.SkinMaterial.name, model.Find("body").GetComponent<Renderer>().material.name);
         Assert.Null(model.GetComponent<HingeJoint>());
         Assert.Null(model.GetComponent<Animator>().runtimeAnimatorController);
     }
@@ -113,6 +113,14 @@ public class JobTests
         Assert.Equal("armorTestHelmet", rack.Holds());
         Assert.Equal("armorTestBoots", rack.Wears());
         Assert.Equal("outfitmale/head", Host.Shows(rack.Transform));
+
+        // A full rack takes nothing, and the worn piece stays on.
+        Rack full = new Rack();
+        full.Store(Enumerable.Repeat(Game.Cloth, full.Container.items.Length).ToArray());
+        full.Wear(Game.Helmet);
+        full.Aim("HeadCollider");
+        full.Run("AR_Place");
+        Assert.Equal("armorTestHelmet", full.Wears());
     }
 
     [Fact]
@@ -140,6 +148,14 @@ public class JobTests
         Assert.Equal("armorTestSandals", rack.Holds());
         Assert.Equal(Game.Boots, rack.Player.inventory.toolbelt[2].itemValue.ItemClass);
         Assert.Equal("sandalsmale/feet", Host.Shows(rack.Transform));
+
+        // A full rack with that slot empty leaves the held piece in the hand.
+        Rack full = new Rack();
+        full.Store(Enumerable.Repeat(Game.Cloth, full.Container.items.Length).ToArray());
+        full.Player.inventory.toolbelt[0] = Rack.Stack(sandals);
+        full.Aim("FeetCollider");
+        full.Run("AR_PlaceHolding");
+        Assert.Equal(sandals, full.Player.inventory.holdingItem);
     }
 
     [Fact]
@@ -153,6 +169,14 @@ public class JobTests
         Assert.Equal("armorTestOutfit, armorTestWatch", rack.Wears());
         Assert.Equal("armorTestHelmet, armorTestBoots", rack.Holds());
         Assert.Equal("outfitmale/head, bootsmale/feet", Host.Shows(rack.Transform));
+
+        // A full rack takes nothing, and the worn piece stays on.
+        Rack full = new Rack();
+        full.Store(Enumerable.Repeat(Game.Cloth, full.Container.items.Length).ToArray());
+        full.Wear(Game.Helmet);
+        full.Aim("HeadCollider");
+        full.Run("AR_SwapAll");
+        Assert.Equal("armorTestHelmet", full.Wears());
     }
 
     [Fact]
@@ -176,10 +200,12 @@ public class JobTests
         Assert.True(rack.Player.PlayerUI.xui.PlayerInventory.AddItem(boots));
         Assert.Equal("", rack.Wears());
         Assert.Equal("armorTestBoots", rack.Bag());
-        // The mark is spent by the first check.
+        // The mark is spent by the first check; then the piece goes on its own slot as any other.
         Assert.Equal(0, rack.Player.bag[0].itemValue.GetMetadata("TakenFromRack"));
-        Assert.True(rack.Player.PlayerUI.xui.PlayerInventory.AddItem(Rack.Stack(Game.Boots)));
-        Assert.Equal("armorTestBoots", rack.Wears());
+        Assert.True(rack.Player.PlayerUI.xui.PlayerInventory.AddItem(rack.Player.bag[0]));
+        Assert.NotNull(rack.Player.equipment.GetSlotItem((int)EquipmentSlots.Feet));
+        Assert.True(rack.Player.PlayerUI.xui.PlayerInventory.AddItem(Rack.Stack(Game.Helmet)));
+        Assert.Equal("armorTestHelmet, armorTestBoots", rack.Wears());
     }
 
     [Fact]

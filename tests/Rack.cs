@@ -15,6 +15,7 @@ public static class Game
     public static readonly string LoadLog;
     public static readonly PlatformUserIdentifierAbs Owner;
     public static readonly ItemClassArmor Outfit, Helmet, Gloves, Boots, Watch;
+    public static readonly ItemClass Cloth = new ItemClass { Name = "resourceTestCloth" };
 
     static Game()
     {

@@ -50,10 +50,20 @@ public class RuleTests
     [Fact]
     public void FemaleRackShowsTheFemaleFormInItsTint()
     {
+        Rack male = new Rack();
+        male.Store(Game.Outfit);
         Rack rack = new Rack(false);
         rack.Store(Game.Outfit);
         Assert.Equal("outfitfemale/body", Host.Shows(rack.Transform));
-        Assert.Equal(new Color(1f, 200f / 255f, 160f / 255f), ModUtils.SkinMaterial.GetColor("_Color"));
+        Color tint = new Color(1f, 200f / 255f, 160f / 255f);
+        Assert.Equal(tint, Skin(rack).GetColor("_Color"));
+        // The untinted rack keeps its own skin.
+        Assert.NotEqual(tint, Skin(male).GetColor("_Color"));
+    }
+
+    private static Material Skin(Rack _rack)
+    {
+        return _rack.Transform.Find("ArmorPrefabs").children[0].Find("body").GetComponent<Renderer>().material;
     }
 
     [Fact]

@@ -18,9 +18,9 @@ namespace Harmony
           // A result of -1 means no slot is picked, so gear taken from a rack is not equipped
           // automatically.
           __result = -1;
+          // Only an unspent mark skips the game's own slot choice.
+          return false;
         }
-        // Any item with the mark skips the game's own slot choice, whatever the mark's value.
-        return false;
       }
 
       return true;
