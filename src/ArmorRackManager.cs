@@ -238,9 +238,9 @@ public class ArmorRackManager : MonoBehaviour
         {
             PlatformUserIdentifierAbs internalLocalUserIdentifier = PlatformManager.InternalLocalUserIdentifier;
             PersistentPlayerData playerData = primaryPlayer.world.GetGameManager().GetPersistentPlayerList().GetPlayerData(this.lootContainer.GetOwner());
-            bool flag = this.lootContainer.LocalPlayerIsOwner();
-            bool flag2 = !flag && playerData != null && playerData.ACL != null && playerData.ACL.Contains(internalLocalUserIdentifier);
-            if (!flag && !flag2)
+            bool isOwner = this.lootContainer.LocalPlayerIsOwner();
+            bool isAllowed = !isOwner && playerData != null && playerData.ACL != null && playerData.ACL.Contains(internalLocalUserIdentifier);
+            if (!isOwner && !isAllowed)
             {
                 return;
             }

@@ -74,12 +74,12 @@ public class BlockArmorRack : BlockSecureLoot
             armorRackManager.StartCoroutine(armorRackManager.DelayedStart(tileEntitySecureLootContainer));
         }
 
-        bool flag = tileEntitySecureLootContainer.LocalPlayerIsOwner();
+        bool isOwner = tileEntitySecureLootContainer.LocalPlayerIsOwner();
         PlatformUserIdentifierAbs internalLocalUserIdentifier = PlatformManager.InternalLocalUserIdentifier;
         PersistentPlayerData playerData = _world.GetGameManager().GetPersistentPlayerList().GetPlayerData(tileEntitySecureLootContainer.GetOwner());
-        // Only players on the owner's ACL count as allowed; the owner is excluded so flag and
-        // flag2 never both hold.
-        bool flag2 = !flag && playerData != null && playerData.ACL != null && playerData.ACL.Contains(internalLocalUserIdentifier);
+        // Only players on the owner's ACL count as allowed; the owner is excluded so isOwner and
+        // isAllowed never both hold.
+        bool isAllowed = !isOwner && playerData != null && playerData.ACL != null && playerData.ACL.Contains(internalLocalUserIdentifier);
         WorldRayHitInfo hitInfo = ((EntityPlayerLocal)_entityFocusing).HitInfo;
         if (hitInfo.bHitValid)
         {
@@ -94,7 +94,7 @@ public class BlockArmorRack : BlockSecureLoot
                 {
                     // Players who are neither owner nor allowed only see the item's name, without
                     // a prompt.
-                    if (!flag && !flag2)
+                    if (!isOwner && !isAllowed)
                     {
                         return itemStack.itemValue.ItemClass.GetLocalizedItemName();
                     }
@@ -336,26 +336,26 @@ public class BlockArmorRack : BlockSecureLoot
             return Array.Empty<BlockActivationCommand>();
         }
 
-        bool flag = tileEntitySecureLootContainer.LocalPlayerIsOwner();
+        bool isOwner = tileEntitySecureLootContainer.LocalPlayerIsOwner();
         PlatformUserIdentifierAbs internalLocalUserIdentifier = PlatformManager.InternalLocalUserIdentifier;
         PersistentPlayerData playerData = _world.GetGameManager().GetPersistentPlayerList().GetPlayerData(tileEntitySecureLootContainer.GetOwner());
-        bool flag2 = !flag && playerData != null && playerData.ACL != null && playerData.ACL.Contains(internalLocalUserIdentifier);
+        bool isAllowed = !isOwner && playerData != null && playerData.ACL != null && playerData.ACL.Contains(internalLocalUserIdentifier);
 
         BlockEntityData blockEntity = tileEntitySecureLootContainer.chunk.GetBlockEntity(_blockPos);
         ArmorRackManager armorRackManager = blockEntity.transform.GetComponent<ArmorRackManager>();
 
         WorldRayHitInfo hitInfo = ((EntityPlayerLocal)_entityFocusing).HitInfo;
-        bool flag3 = false;
-        // flag3: the aimed collider already holds an item on the rack.
+        bool slotFilled = false;
+        // The aimed collider already holds an item on the rack.
         if (hitInfo.bHitValid && armorRackManager.ItemDictionary.ContainsKey(hitInfo.hitCollider.transform.name))
         {
-            flag3 = true;
+            slotFilled = true;
         }
 
 
-        cmds[0].enabled = (flag3 && (flag || flag2));
+        cmds[0].enabled = (slotFilled && (isOwner || isAllowed));
 
-        bool flag4 = false;
+        bool wearsSlotPiece = false;
         EquipmentSlots equipmentSlot = EquipmentSlots.Count;
         if (hitInfo.bHitValid)
         {
@@ -363,54 +363,54 @@ public class BlockArmorRack : BlockSecureLoot
         }
         if (equipmentSlot != EquipmentSlots.Count && _entityFocusing.equipment.GetSlotItem((int)equipmentSlot) != null)
         {
-            flag4 = true;
+            wearsSlotPiece = true;
         }
 
         // Placing worn armor also needs the manager's isValid, which Update only sets while aiming
         // at an empty slot collider within activation range.
-        cmds[1].enabled = (!flag3 && armorRackManager.isValid && flag4 && (flag || flag2));
-        cmds[2].enabled = (flag3 && (flag || flag2));
+        cmds[1].enabled = (!slotFilled && armorRackManager.isValid && wearsSlotPiece && (isOwner || isAllowed));
+        cmds[2].enabled = (slotFilled && (isOwner || isAllowed));
 
-        bool flag5 = false;
+        bool holdsSlotArmor = false;
         if (equipmentSlot != EquipmentSlots.Count && _entityFocusing.inventory.holdingItem is ItemClassArmor)
         {
             if (((ItemClassArmor)_entityFocusing.inventory.holdingItem).EquipSlot == equipmentSlot)
             {
-                flag5 = true;
+                holdsSlotArmor = true;
             }
         }
-        cmds[3].enabled = (flag5 && (flag || flag2));
+        cmds[3].enabled = (holdsSlotArmor && (isOwner || isAllowed));
 
         // Swap is offered when the rack has items or the player wears any armor.
-        bool flag6 = !tileEntitySecureLootContainer.IsEmpty();
-        if (!flag6)
+        bool canSwap = !tileEntitySecureLootContainer.IsEmpty();
+        if (!canSwap)
         {
             ItemValue[] items = _entityFocusing.equipment.GetItems();
             for (int i = 0; i < items.Length; i++)
             {
                 if (items[i] != null && items[i].ItemClass is ItemClassArmor)
                 {
-                    flag6 = true;
+                    canSwap = true;
                     break;
                 }
             }
         }
-        cmds[4].enabled = (flag6 && (flag || flag2));
-        cmds[5].enabled = (!tileEntitySecureLootContainer.IsEmpty() && (flag || flag2));
+        cmds[4].enabled = (canSwap && (isOwner || isAllowed));
+        cmds[5].enabled = (!tileEntitySecureLootContainer.IsEmpty() && (isOwner || isAllowed));
 
         // When no slot-specific action applies, Wear stays visible for owners and allowed players
         // as the default prompt.
         if (!cmds[1].enabled && !cmds[2].enabled && !cmds[3].enabled)
         {
-            cmds[0].enabled = (flag || flag2);
+            cmds[0].enabled = (isOwner || isAllowed);
         }
 
-        cmds[6].enabled = (!tileEntitySecureLootContainer.IsLocked() && (flag || flag2));
+        cmds[6].enabled = (!tileEntitySecureLootContainer.IsLocked() && (isOwner || isAllowed));
         // Only the owner can unlock; allowed players can lock but not unlock.
-        cmds[7].enabled = (tileEntitySecureLootContainer.IsLocked() && flag);
+        cmds[7].enabled = (tileEntitySecureLootContainer.IsLocked() && isOwner);
         // The keypad shows for the owner, or for anyone not yet allowed when the container is
         // locked and has a password.
-        cmds[8].enabled = (!tileEntitySecureLootContainer.IsUserAllowed(internalLocalUserIdentifier) && tileEntitySecureLootContainer.HasPassword() && tileEntitySecureLootContainer.IsLocked() || flag);
+        cmds[8].enabled = (!tileEntitySecureLootContainer.IsUserAllowed(internalLocalUserIdentifier) && tileEntitySecureLootContainer.HasPassword() && tileEntitySecureLootContainer.IsLocked() || isOwner);
         return cmds;
     }
 
