@@ -104,67 +104,67 @@ public class ArmorRackManager : MonoBehaviour
                 }
                 if (itemClassArmor != null)
                 {
-                    string text = itemClassArmor.Properties.GetString("SDCS.Prefab");
+                    string prefabName = itemClassArmor.Properties.GetString("SDCS.Prefab");
                     if (itemClassArmor.Name.Contains("Helmet"))
                     {
-                        text = ItemClass.GetItem(itemClassArmor.Name.Replace("Helmet", "Outfit")).ItemClass.Properties.GetString("SDCS.Prefab");
+                        prefabName = ItemClass.GetItem(itemClassArmor.Name.Replace("Helmet", "Outfit")).ItemClass.Properties.GetString("SDCS.Prefab");
                     }
-                    if (text.Contains("{sex}"))
+                    if (prefabName.Contains("{sex}"))
                     {
                         // Lowercase here, unlike DelayedInstantiate, but the result is lowercased
                         // before lookup anyway.
-                        text = text.Replace("{sex}", this.isMale ? "male" : "female");
+                        prefabName = prefabName.Replace("{sex}", this.isMale ? "male" : "female");
                     }
                     EquipmentSlots equipSlot = itemClassArmor.EquipSlot;
-                    string text2 = "";
-                    string item = "";
+                    string slotName = "";
+                    string colliderName = "";
                     switch (equipSlot)
                     {
                         case EquipmentSlots.Head:
-                            item = "HeadCollider";
-                            text2 = "head";
+                            colliderName = "HeadCollider";
+                            slotName = "head";
                             break;
                         case EquipmentSlots.Chest:
-                            item = "ChestCollider";
-                            text2 = "body";
+                            colliderName = "ChestCollider";
+                            slotName = "body";
                             break;
                         case EquipmentSlots.Hands:
-                            item = "HandsCollider";
-                            text2 = "hands";
+                            colliderName = "HandsCollider";
+                            slotName = "hands";
                             break;
                         case EquipmentSlots.Feet:
-                            item = "FeetCollider";
-                            text2 = "feet";
+                            colliderName = "FeetCollider";
+                            slotName = "feet";
                             break;
                         default:
                             break;
                     }
                     // Example: "#bundle?path/ArmorMale" becomes "path/ArmorMale", then
                     // "ArmorMale", then "armormale", which matches the instantiated object's name.
-                    if (text.Contains("?"))
+                    if (prefabName.Contains("?"))
                     {
-                        text = text.Substring(text.LastIndexOf('?') + 1);
+                        prefabName = prefabName.Substring(prefabName.LastIndexOf('?') + 1);
                     }
-                    if (text.Contains("/"))
+                    if (prefabName.Contains("/"))
                     {
-                        text = text.Substring(text.LastIndexOf('/') + 1);
+                        prefabName = prefabName.Substring(prefabName.LastIndexOf('/') + 1);
                     }
-                    text = text.ToLower();
-                    Transform transform = this.ArmorPrefabs.Find(text);
-                    if (!transform)
+                    prefabName = prefabName.ToLower();
+                    Transform armorModel = this.ArmorPrefabs.Find(prefabName);
+                    if (!armorModel)
                     {
-                        base.StartCoroutine(DelayedInstantiate(itemClassArmor, text2));
+                        base.StartCoroutine(DelayedInstantiate(itemClassArmor, slotName));
                     }
                     else
                     {
-                        transform.Find(text2).gameObject.SetActive(true);
+                        armorModel.Find(slotName).gameObject.SetActive(true);
                     }
-                    this.MaskMeshes(itemClassArmor, text2);
+                    this.MaskMeshes(itemClassArmor, slotName);
                     // Only the first item for each slot is keyed; a second item for the same slot
                     // still shows but cannot be targeted.
-                    if (!this.ItemDictionary.ContainsKey(item))
+                    if (!this.ItemDictionary.ContainsKey(colliderName))
                     {
-                        this.ItemDictionary.Add(item, itemStack);
+                        this.ItemDictionary.Add(colliderName, itemStack);
                     }
                 }
             }
