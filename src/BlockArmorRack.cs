@@ -206,10 +206,10 @@ public class BlockArmorRack : BlockSecureLoot
                             {
                                 if (itemClassArmor.EquipSlot == equipmentSlot)
                                 {
-                                    ItemStack itemStack2 = _player.inventory.holdingItemStack.Clone();
+                                    ItemStack heldStack = _player.inventory.holdingItemStack.Clone();
                                     // The held item is decremented only if the container accepted
                                     // it, so a full container loses nothing.
-                                    if (tileEntitySecureLootContainer.AddItem(itemStack2))
+                                    if (tileEntitySecureLootContainer.AddItem(heldStack))
                                     {
                                         _player.inventory.DecHoldingItem(1);
                                         _player.PlayOneShot("wear_armorclothes_place");
@@ -226,12 +226,11 @@ public class BlockArmorRack : BlockSecureLoot
                         // Rack items are copied out first because the equipment loop below refills
                         // the container, and the dictionary's values are stacks held in that
                         // container.
-                        List<ItemStack> list = new List<ItemStack>();
-                        foreach (ItemStack itemStack3 in armorRackManager.ItemDictionary.Values)
+                        List<ItemStack> rackItems = new List<ItemStack>();
+                        foreach (ItemStack rackStack in armorRackManager.ItemDictionary.Values)
                         {
-                            ItemStack item = itemStack3.Clone();
-                            list.Add(item);
-                            tileEntitySecureLootContainer.RemoveItem(itemStack3.itemValue);
+                            rackItems.Add(rackStack.Clone());
+                            tileEntitySecureLootContainer.RemoveItem(rackStack.itemValue);
                         }
                         foreach (ItemValue itemValue in equipment.Equipment.GetItems())
                         {
@@ -251,9 +250,9 @@ public class BlockArmorRack : BlockSecureLoot
                                 equipment.Equipment.SetSlotItem((int)itemClassArmor2.EquipSlot, null, true);
                             }
                         }
-                        foreach (ItemStack itemStack4 in list)
+                        foreach (ItemStack rackStack in rackItems)
                         {
-                            equipment.EquipItem(itemStack4);
+                            equipment.EquipItem(rackStack);
                         }
                         _player.equipment.Apply(_player.equipment);
                         _player.PlayOneShot("wear_armorclothes_click");
@@ -265,9 +264,9 @@ public class BlockArmorRack : BlockSecureLoot
                             // Stacks are added to the inventory by reference and cleared on
                             // success, which empties the matching container slot; stacks that do
                             // not fit stay on the rack.
-                            foreach (string item2 in armorRackManager.ItemDictionary.Keys)
+                            foreach (string colliderName in armorRackManager.ItemDictionary.Keys)
                             {
-                                ItemStack itemStack5 = armorRackManager.ItemDictionary[item2];
+                                ItemStack itemStack5 = armorRackManager.ItemDictionary[colliderName];
                                 // Marks items that came off a rack in their metadata.
                                 itemStack5.itemValue.SetMetadata("TakenFromRack", 1, "int");
                                 if (_player.PlayerUI.xui.PlayerInventory.AddItem(itemStack5))
@@ -291,20 +290,20 @@ public class BlockArmorRack : BlockSecureLoot
                         {
                             if (_commandName == "AR_PlaceHolding")
                             {
-                                ItemStack itemStack7 = _player.inventory.holdingItemStack.Clone();
+                                ItemStack heldStack = _player.inventory.holdingItemStack.Clone();
                                 // The held item leaves the hand before the rack item is returned,
                                 // so the rack piece can go into the freed toolbelt slot.
                                 _player.inventory.DecHoldingItem(1);
                                 if (armorRackManager.ItemDictionary.ContainsKey(hitInfo.hitCollider.transform.name))
                                 {
-                                    ItemStack itemStack8 = armorRackManager.ItemDictionary[hitInfo.hitCollider.transform.name].Clone();
-                                    tileEntitySecureLootContainer.RemoveItem(itemStack8.itemValue);
-                                    _player.PlayerUI.xui.PlayerInventory.AddItemToPreferredToolbeltSlot(itemStack8, _player.inventory.holdingItemIdx);
+                                    ItemStack rackStack = armorRackManager.ItemDictionary[hitInfo.hitCollider.transform.name].Clone();
+                                    tileEntitySecureLootContainer.RemoveItem(rackStack.itemValue);
+                                    _player.PlayerUI.xui.PlayerInventory.AddItemToPreferredToolbeltSlot(rackStack, _player.inventory.holdingItemIdx);
                                 }
                                 // A full container gives the held piece back to the hand.
-                                if (!tileEntitySecureLootContainer.AddItem(itemStack7))
+                                if (!tileEntitySecureLootContainer.AddItem(heldStack))
                                 {
-                                    _player.PlayerUI.xui.PlayerInventory.AddItemToPreferredToolbeltSlot(itemStack7, _player.inventory.holdingItemIdx);
+                                    _player.PlayerUI.xui.PlayerInventory.AddItemToPreferredToolbeltSlot(heldStack, _player.inventory.holdingItemIdx);
                                 }
                                 _player.PlayOneShot("wear_armorclothes_place");
                             }
