@@ -23,7 +23,7 @@ public class ArmorRackManager : MonoBehaviour
             if (PrefabName.Contains("{sex}"))
                 PrefabName = PrefabName.Replace("{sex}", this.isMale ? "Male" : "Female");
 
-            GameObject _gameObject = global::UnityEngine.Object.Instantiate<GameObject>(DataLoader.LoadAsset<GameObject>(PrefabName, false));
+            GameObject _gameObject = Object.Instantiate(DataLoader.LoadAsset<GameObject>(PrefabName, false));
             // Dropping "(Clone)" and lowercasing makes the name match the lowercased lookup key in
             // UpdateRack, so later updates reuse this instance.
             _gameObject.name = _gameObject.name.Replace("(Clone)", "");
